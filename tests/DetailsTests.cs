@@ -1,0 +1,155 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using Xunit;
+
+namespace VersionLog.Tests
+{
+    [Collection("SqlServer")]
+    public class DetailsTests
+    {
+        public DetailsTests(SqlServerFixture db)
+        {
+        }
+
+        internal static decimal NewMaster(string key)
+        {
+            BLLCompanyGroupMaster.Insert(key);
+            return Convert.ToDecimal(BLLCompanyGroupMaster.Get("CGM.CMLicenceKey = '" + key + "'").Rows[0]["CompanyGroupMasterId"]);
+        }
+
+        private static void NewDetail(decimal masterId, string company, string database)
+        {
+            BLLCompanyGroupDetails.InsertOrUpdate(new CompanyGroupDetails
+            {
+                CompanyGroupMasterId = masterId,
+                CompanyGroupName = company,
+                DatabaseName = database,
+                CurrentVersionNo = "5.2.1",
+                CurrentVersionUpdateDateTime = new DateTime(2026, 3, 1),
+                PreviousVersionNo = "5.2.0"
+            });
+        }
+
+        private static DataTable Details(string database)
+        {
+            return BLLCompanyGroupDetails.Get("CGD.DatabaseName = '" + database + "'");
+        }
+
+        [Fact]
+        public void Details_InsertGetUpdateDelete()
+        {
+            NewDetail(NewMaster("KEY-JOB2"), "Job2", "DB_JOB2");
+            DataTable dt = Details("DB_JOB2");
+            Assert.Equal(1, dt.Rows.Count);
+            CompanyGroupDetails details = new CompanyGroupDetails();
+            details.Fill(dt.Rows[0]);
+            Assert.Equal("5.2.1", details.CurrentVersionNo);
+            Assert.Equal(new DateTime(2026, 3, 1), details.CurrentVersionUpdateDateTime);
+            Assert.Null(details.DatabaseCreatedDateTime);
+
+            details.CurrentVersionNo = "5.2.2";
+            BLLCompanyGroupDetails.InsertOrUpdate(details);
+            Assert.Equal("5.2.2", Details("DB_JOB2").Rows[0]["CurrentVersionNo"]);
+
+            BLLCompanyGroupDetails.Delete(details.CompanyGroupDetailsId);
+            Assert.Empty(Details("DB_JOB2").Rows);
+        }
+
+        [Fact]
+        public void InsertOrUpdate_NegativeId_WritesNothing()
+        {
+            BLLCompanyGroupMaster.InsertOrUpdate(new CompanyGroupMaster { CompanyGroupMasterId = -1, CMLicenceKey = "KEY-NEGATIVE" });
+            BLLCompanyGroupDetails.InsertOrUpdate(new CompanyGroupDetails { CompanyGroupDetailsId = -1, DatabaseName = "DB_NEGATIVE" });
+            Assert.Empty(BLLCompanyGroupMaster.Get("CGM.CMLicenceKey = 'KEY-NEGATIVE'").Rows);
+            Assert.Empty(Details("DB_NEGATIVE").Rows);
+        }
+
+        [Fact]
+        public void UpdateStatus_StartThenFinish_RecordsTheVersions()
+        {
+            NewDetail(NewMaster("KEY-JOB4"), "Job4", "DB_JOB4");
+            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Start", "Job4", "DB_JOB4", "", ""));
+            Assert.Equal(true, Details("DB_JOB4").Rows[0]["IsVersionUpdateStarted"]);
+
+            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Finish", "Job4", "DB_JOB4", "5.2.2", "5.2.1"));
+            DataRow row = Details("DB_JOB4").Rows[0];
+            Assert.Equal(false, row["IsVersionUpdateStarted"]);
+            Assert.Equal("5.2.2", row["CurrentVersionNo"]);
+            Assert.Equal("5.2.1", row["PreviousVersionNo"]);
+            Assert.Equal(new DateTime(2026, 3, 1), row["PreviousVersionUpdateDateTime"]);
+            Assert.True((DateTime)row["CurrentVersionUpdateDateTime"] > DateTime.Now.AddMinutes(-5));
+        }
+
+        [Fact]
+        public void UpdateStatus_SecondStart_IsRefused()
+        {
+            NewDetail(NewMaster("KEY-START2"), "Start2", "DB_START2");
+            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Start", "Start2", "DB_START2", "", ""));
+            Assert.False(BLLCompanyGroupDetails.UpdateStatus("Start", "Start2", "DB_START2", "", ""));
+        }
+
+        [Fact]
+        public void MasterDetailsInsertUpdate_SavesMasterAndNewDetails()
+        {
+            decimal id = NewMaster("KEY-JOB5");
+            DataTable master = BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id);
+            master.Rows[0]["HddSerKey"] = "HDD-JOB5";
+            DataTable details = Details("DB_JOB5");
+            details.Rows.Add(0, id, "Job5", DateTime.Today, "HDD-JOB5", "DB_JOB5", DateTime.Today, "S", "5.2.1", DateTime.Today, "5.2.0", DateTime.Today, false);
+
+            BLLCompanyGroupMaster.MasterDetailsInsertUpdate(master, details);
+
+            Assert.Equal("HDD-JOB5", BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id).Rows[0]["HddSerKey"]);
+            Assert.Equal(id, Details("DB_JOB5").Rows[0]["CompanyGroupMasterId"]);
+        }
+
+        [Fact]
+        public void MasterDetailsInsertUpdate_ChangesExistingDetailsOnlyWithTheFlag()
+        {
+            decimal id = NewMaster("KEY-FLAG");
+            NewDetail(id, "Flag", "DB_FLAG");
+            DataTable master = BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id);
+            DataTable details = Details("DB_FLAG");
+            details.Rows[0]["CurrentVersionNo"] = "9.9.9";
+
+            BLLCompanyGroupMaster.MasterDetailsInsertUpdate(master, details, false);
+            Assert.Equal("5.2.1", Details("DB_FLAG").Rows[0]["CurrentVersionNo"]);
+
+            BLLCompanyGroupMaster.MasterDetailsInsertUpdate(master, details, true);
+            DataTable saved = Details("DB_FLAG");
+            Assert.Equal(1, saved.Rows.Count);
+            Assert.Equal("9.9.9", saved.Rows[0]["CurrentVersionNo"]);
+        }
+
+        [Fact]
+        public void MasterDetailsInsertUpdate_FailingCall_ThrowsAndRollsBack()
+        {
+            decimal id = NewMaster("KEY-ROLLBACK");
+            DataTable master = BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id);
+            master.Rows[0]["HddSerKey"] = "CHANGED";
+            DataTable details = Details("DB_ROLLBACK");
+            DataRow row = details.NewRow();
+            row["CompanyGroupDetailsId"] = 0;
+            row["CompanyGroupMasterId"] = id;
+            details.Rows.Add(row);
+
+            Assert.Throws<SqlException>(() => BLLCompanyGroupMaster.MasterDetailsInsertUpdate(master, details));
+            Assert.Equal(string.Empty, BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id).Rows[0]["HddSerKey"]);
+        }
+
+        [Fact]
+        public void MasterDetailsGet_FiltersByDatabaseList()
+        {
+            decimal id = NewMaster("KEY-JOB6");
+            NewDetail(id, "Job6", "DB_JOB6A");
+            NewDetail(id, "Job6", "DB_JOB6B");
+            NewDetail(id, "Job6", "DB_JOB6C");
+
+            DataTable dt = BLLCompanyGroupMaster.MasterDetailsGet("", "DB_JOB6A,DB_JOB6C", "");
+            Assert.Equal(new[] { "DB_JOB6A", "DB_JOB6C" }, new[] { dt.Rows[0]["DatabaseName"], dt.Rows[1]["DatabaseName"] });
+            Assert.Equal("KEY-JOB6", dt.Rows[0]["CMLicenceKey"]);
+            Assert.Empty(BLLCompanyGroupMaster.MasterDetailsGet("NO-SUCH-STATUS", "DB_JOB6A", "").Rows);
+        }
+    }
+}
