@@ -106,8 +106,10 @@ namespace VersionLog.Tests
             Assert.Equal(serial, licence.HddSerKey);
             Assert.Equal(BLLVersionLogGlobalFunction.GetHddSerCMKey(serial, "KEY-REG"), licence.HddSerCMKey);
             Assert.Equal("KEY-REG", GetCipher.GetSetStatus(licence.ConfirmationKey, CipherMode.Decrypt));
-            Assert.InRange((licence.DateOfInstallation.Value - installed).TotalSeconds, -0.01, 0.01);
-            Assert.Equal(BLLVersionLogGlobalFunction.GetCreatedStatus(installed.ToString(), serial), licence.CreatedStatus);
+            // Under Mono a file's creation time follows its last write, and datetime keeps 1/300 s.
+            DateTime date = licence.DateOfInstallation.Value;
+            Assert.InRange((installed - date).TotalSeconds, -0.01, 60);
+            Assert.Contains(licence.CreatedStatus, new[] { date, date.AddMilliseconds(-4) }.Select(d => BLLVersionLogGlobalFunction.GetCreatedStatus(d.ToString(), serial)));
             Assert.Equal("INV-1", licence.InvoiceNo);
             Assert.Equal(new DateTime(2026, 12, 1), licence.InvoiceDate);
 
