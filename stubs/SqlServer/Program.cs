@@ -216,10 +216,9 @@ namespace SqlServerStandIn
 
         public void Error(int number, string message, string proc)
         {
-            byte[] body;
             TdsWriter w = new TdsWriter();
             w.U32((uint)number); w.U8(1); w.U8(16); w.UsVarChar(message); w.BVarChar("SqlServerStandIn"); w.BVarChar(proc ?? string.Empty); w.U32(1);
-            body = w.Ms.ToArray();
+            byte[] body = w.Ms.ToArray();
             U8(0xAA); U16(body.Length); Ms.Write(body);
         }
 
@@ -426,7 +425,7 @@ namespace SqlServerStandIn
             string name = nameLength == 0xFFFF ? (r.U16() == 10 ? "sp_executesql" : "?") : r.Chars(nameLength);
             r.U16();
             List<TSql.Param> parameters = new List<TSql.Param>();
-            while (r.Pos < r.Length && m[r.Pos] != 0x80 && m[r.Pos] != 0xFF && m[r.Pos] != 0xFE)
+            while (r.Pos < r.Length && m[r.Pos] != 0xFF)
             {
                 TSql.Param p = new TSql.Param { Name = r.BVarChar(), Status = r.U8() };
                 if (m[r.Pos] == 0xF3)

@@ -196,7 +196,7 @@ namespace SqlServerStandIn
                 while (i + 1 < t.Count && t[i + 1].Is(".")) i += 2;
                 string procName = t[i++].Text;
                 if (t[i].Is("(")) i++;
-                List<Tuple<string, string, bool>> outputs = new List<Tuple<string, string, bool>>();
+                List<Tuple<string, string>> outputs = new List<Tuple<string, string>>();
                 while (t[i].Kind == 'v')
                 {
                     string pname = t[i++].Text;
@@ -235,13 +235,13 @@ namespace SqlServerStandIn
                     {
                         throw new TSqlException(201, "Procedure or function '" + procName + "' expects parameter '" + pname + "', which was not supplied.");
                     }
-                    if (output && given != null && (given.Status & 0x01) != 0) outputs.Add(Tuple.Create(pname, type, true));
+                    if (output && given != null && (given.Status & 0x01) != 0) outputs.Add(Tuple.Create(pname, type));
                 }
                 if (t[i].Is(")")) i++;
                 i++; // AS
                 ExecBlock(t, ref i, scope, w, true, false);
                 w.U8(0x79); w.U32(0);
-                foreach (Tuple<string, string, bool> o in outputs)
+                foreach (Tuple<string, string> o in outputs)
                 {
                     SqlType type = SqlType.FromDeclared(o.Item2);
                     w.U8(0xAC); w.U16(parameters.FindIndex(p => p.Name.Equals(o.Item1, StringComparison.OrdinalIgnoreCase)));
