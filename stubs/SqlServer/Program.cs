@@ -84,7 +84,6 @@ namespace SqlServerStandIn
         public byte[] Bytes(int n) { byte[] r = new byte[n]; Array.Copy(b, Pos, r, 0, n); Pos += n; return r; }
         public string Chars(int n) { string s = Encoding.Unicode.GetString(b, Pos, n * 2); Pos += n * 2; return s; }
         public string BVarChar() => Chars(U8());
-        public string UsVarChar() => Chars(U16());
 
         /// <summary>TYPE_INFO of a parameter or TVP column.</summary>
         public SqlType TypeInfo()
@@ -92,16 +91,10 @@ namespace SqlServerStandIn
             SqlType t = new SqlType { Kind = U8() };
             switch (t.Kind)
             {
-                case 0x30: case 0x32: t.Size = 1; break;
-                case 0x34: t.Size = 2; break;
-                case 0x38: t.Size = 4; break;
-                case 0x7F: case 0x3D: case 0x3E: t.Size = 8; break;
-                case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: t.Size = U8(); break;
+                case 0x26: case 0x68: case 0x6F: t.Size = U8(); break;
                 case 0x6A: case 0x6C: t.Size = U8(); t.Precision = U8(); t.Scale = U8(); break;
-                case 0x28: break;
-                case 0x29: case 0x2A: t.Scale = U8(); break;
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: t.Size = U16(); Pos += 5; break;
-                case 0xA5: case 0xAD: t.Size = U16(); break;
+                case 0x2A: t.Scale = U8(); break;
+                case 0xE7: t.Size = U16(); Pos += 5; break;
                 default: throw new NotSupportedException("TDS type 0x" + t.Kind.ToString("X2"));
             }
             return t;
@@ -111,44 +104,34 @@ namespace SqlServerStandIn
         public object Value(SqlType t)
         {
             int len;
-            switch (t.Kind)
+            if (t.Kind == 0xE7)
             {
-                case 0x30: case 0x32: case 0x34: case 0x38: case 0x7F: case 0x3D: case 0x3E: len = t.Size; break;
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
-                    byte[] data = t.Size == 0xFFFF ? Plp() : (len = U16()) == 0xFFFF ? null : Bytes(len);
-                    if (data == null) return DBNull.Value;
-                    if (t.Kind == 0xA5 || t.Kind == 0xAD) return data;
-                    return t.Kind == 0xE7 || t.Kind == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
-                default: len = U8(); break;
+                byte[] data = t.Size == 0xFFFF ? Plp() : (len = U16()) == 0xFFFF ? null : Bytes(len);
+                return data == null ? DBNull.Value : Encoding.Unicode.GetString(data);
             }
-            if (len == 0) return DBNull.Value;
+            if ((len = U8()) == 0) return DBNull.Value;
             int start = Pos;
             Pos += len;
             switch (t.Kind)
             {
-                case 0x32: case 0x68: return b[start] != 0;
-                case 0x30: case 0x34: case 0x38: case 0x7F: case 0x26:
+                case 0x68: return b[start] != 0;
+                case 0x26:
                     return len == 1 ? b[start] : len == 2 ? BitConverter.ToInt16(b, start) : len == 4 ? BitConverter.ToInt32(b, start) : BitConverter.ToInt64(b, start);
-                case 0x3E: case 0x6D: return len == 4 ? BitConverter.ToSingle(b, start) : BitConverter.ToDouble(b, start);
-                case 0x3D: case 0x6F:
-                    return len == 4 ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(b, start)).AddMinutes(BitConverter.ToUInt16(b, start + 2))
-                        : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b, start)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, start + 4) / 0.3));
-                case 0x6A: case 0x6C:
+                case 0x6F:
+                    return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b, start)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, start + 4) / 0.3));
+                case 0x2A:
+                    long units = 0;
+                    for (int i = len - 4; i >= 0; i--) units = units * 256 + b[start + i];
+                    int days = b[start + len - 3] | b[start + len - 2] << 8 | b[start + len - 1] << 16;
+                    return new DateTime(1, 1, 1).AddDays(days).AddTicks(units * (long)Math.Pow(10, 7 - t.Scale));
+                default:
                     byte[] mag = new byte[len];
                     Array.Copy(b, start + 1, mag, 0, len - 1);
                     decimal d = (decimal)new System.Numerics.BigInteger(mag);
                     for (int i = 0; i < t.Scale; i++) d /= 10;
                     return b[start] == 1 ? d : -d;
-                case 0x28: return DateFromDays(start);
-                case 0x2A:
-                    long units = 0;
-                    for (int i = len - 4; i >= 0; i--) units = units * 256 + b[start + i];
-                    return DateFromDays(start + len - 3).AddTicks(units * (long)Math.Pow(10, 7 - t.Scale));
-                default: throw new NotSupportedException("TDS type 0x" + t.Kind.ToString("X2"));
             }
         }
-
-        private DateTime DateFromDays(int at) => new DateTime(1, 1, 1).AddDays(b[at] | b[at + 1] << 8 | b[at + 2] << 16);
 
         private byte[] Plp()
         {
@@ -392,13 +375,14 @@ namespace SqlServerStandIn
             int offset = r.U16(), length = r.U16();
             string database = new TdsReader(m, offset).Chars(length);
             if (database.Length == 0) database = "master";
-            if (Catalog.FileOf(database) == null)
+            string file = Catalog.FileOf(database);
+            if (file == null)
             {
                 w.Error(4060, "Cannot open database \"" + database + "\" requested by the login. The login failed.", null);
                 w.Done(0xFD, 0x02, 0);
                 return false;
             }
-            sql = new TSql(database);
+            sql = new TSql(database, file);
             w.EnvChange(1, Encoding.Unicode.GetBytes(database).Prepend((byte)database.Length), Encoding.Unicode.GetBytes("master").Prepend(6));
             w.EnvChange(7, TdsWriter.Collation.Prepend(5), new byte[] { 0 });
             TdsWriter ack = new TdsWriter();

@@ -113,10 +113,10 @@ namespace SqlServerStandIn
         private int doneToken = 0xFD;
         private bool returned, inTransaction;
 
-        public TSql(string database)
+        public TSql(string database, string file)
         {
             this.database = database;
-            db = new SqliteConnection("Data Source=" + Catalog.FileOf(database) + ";Pooling=False");
+            db = new SqliteConnection("Data Source=" + file + ";Pooling=False");
             db.Open();
             db.CreateFunction("CHARINDEX", (string find, string text) => CharIndex(find, text, 1));
             db.CreateFunction("CHARINDEX", (string find, string text, long start) => CharIndex(find, text, start));
