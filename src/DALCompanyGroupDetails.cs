@@ -57,10 +57,18 @@ namespace VersionLog
                     sqlCmd.ExecuteNonQuery();
                 }
                 sqlTran.Commit();
+                sqlConn.Close();
             }
             catch (Exception)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                }
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
                 throw;
             }
         }
@@ -101,12 +109,20 @@ namespace VersionLog
 
                 sqlCmd.ExecuteNonQuery();
                 sqlTran.Commit();
+                sqlConn.Close();
 
                 return Convert.ToBoolean(sqlCmd.Parameters["@IsUpdateStateDone"].Value);
             }
             catch (Exception)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                }
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
                 throw;
             }
         }
@@ -135,10 +151,18 @@ namespace VersionLog
                 sqlCmd.Parameters.AddWithValue("@companyGroupDetailsId", companyGroupDetailsId);
                 sqlCmd.ExecuteNonQuery();
                 sqlTran.Commit();
+                sqlConn.Close();
             }
             catch (Exception)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                }
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
                 throw;
             }
         }
@@ -172,11 +196,16 @@ namespace VersionLog
 
                 #endregion
 
+                sqlConn.Close();
                 return dt;
             }
 
             catch
             {
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
                 throw;
             }
             finally

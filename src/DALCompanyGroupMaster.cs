@@ -64,7 +64,10 @@ namespace VersionLog
             }
             catch (Exception)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                }
                 if (sqlConn.State == ConnectionState.Open)
                 {
                     sqlConn.Close();
@@ -100,7 +103,10 @@ namespace VersionLog
             }
             catch (Exception)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                }
                 if (sqlConn.State == ConnectionState.Open)
                 {
                     sqlConn.Close();
@@ -137,7 +143,14 @@ namespace VersionLog
             }
             catch (Exception)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                }
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
                 throw;
             }
         }

@@ -85,7 +85,7 @@ namespace VersionLog
                             }
                             else
                             {
-                                underlyingType = this[column.ColumnName].GetType();
+                                underlyingType = (info != null) ? info.PropertyType : this[column.ColumnName].GetType();
                             }
                             if (dr[column.ColumnName] != DBNull.Value)
                             {

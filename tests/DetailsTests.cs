@@ -57,6 +57,26 @@ namespace VersionLog.Tests
         }
 
         [Fact]
+        public void Details_RepeatedCalls_GiveTheirConnectionBack()
+        {
+            decimal id = NewMaster("KEY-POOL");
+            string connectionString = BLLVersionLogGlobalFunction.ConnectionString;
+            BLLVersionLogGlobalFunction.ConnectionString = connectionString + ";Max Pool Size=1;Connect Timeout=3";
+            try
+            {
+                NewDetail(id, "Pool", "DB_POOL");
+                DataTable dt = Details("DB_POOL");
+                Assert.True(BLLCompanyGroupDetails.UpdateStatus("Start", "Pool", "DB_POOL", "", ""));
+                BLLCompanyGroupDetails.Delete(Convert.ToDecimal(dt.Rows[0]["CompanyGroupDetailsId"]));
+                Assert.Empty(Details("DB_POOL").Rows);
+            }
+            finally
+            {
+                BLLVersionLogGlobalFunction.ConnectionString = connectionString;
+            }
+        }
+
+        [Fact]
         public void InsertOrUpdate_NegativeId_WritesNothing()
         {
             BLLCompanyGroupMaster.InsertOrUpdate(new CompanyGroupMaster { CompanyGroupMasterId = -1, CMLicenceKey = "KEY-NEGATIVE" });

@@ -25,9 +25,10 @@ namespace VersionLog.Tests
             dt.Columns.Add("NoOfSystemUser", typeof(int));
             dt.Columns.Add("InvoiceDate", typeof(DateTime));
             dt.Columns.Add("NotAProperty", typeof(string));
-            dt.Rows.Add(7L, "KEY-1", DBNull.Value, 5, DBNull.Value, "x");
+            dt.Columns.Add("LicenceTo", typeof(string));
+            dt.Rows.Add(7L, "KEY-1", DBNull.Value, 5, DBNull.Value, "x", "Someone");
 
-            CompanyGroupMaster master = new CompanyGroupMaster { HddSerKey = "old", InvoiceDate = DateTime.Now };
+            CompanyGroupMaster master = new CompanyGroupMaster { HddSerKey = "old", InvoiceDate = DateTime.Now, LicenceTo = null };
             master.Fill(dt.Rows[0]);
 
             Assert.Equal(7m, master.CompanyGroupMasterId);
@@ -36,7 +37,6 @@ namespace VersionLog.Tests
             Assert.Equal((short)5, master.NoOfSystemUser);
             Assert.Null(master.InvoiceDate);
             Assert.False(master.Contains("NotAProperty"));
-            master["LicenceTo"] = "Someone";
             Assert.Equal("Someone", master.LicenceTo);
         }
     }
