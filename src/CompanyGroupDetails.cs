@@ -1,7 +1,6 @@
 namespace VersionLog
 {
     using System;
-    using System.Runtime.CompilerServices;
 
     public class CompanyGroupDetails : PropertyBase
     {

@@ -3,7 +3,6 @@ namespace VersionLog
     using System;
     using System.Data;
     using System.Data.SqlClient;
-    using System.Runtime.CompilerServices;
 
     public static class DALCompanyGroupMaster
     {

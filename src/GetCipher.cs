@@ -2,7 +2,6 @@ namespace VersionLog
 {
     using System;
     using System.Text;
-    using System.Runtime.CompilerServices;
 
     # region Enums
 

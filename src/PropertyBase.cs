@@ -7,10 +7,6 @@ namespace VersionLog
 
     public class PropertyBase
     {
-        public PropertyBase()
-        {
-        }
-
         public object this[string name]
         {
             get
@@ -78,7 +74,7 @@ namespace VersionLog
                         Type underlyingType;
                         if (this.Contains(column.ColumnName))
                         {
-                            PropertyInfo info = base.GetType().GetProperty(column.ColumnName);
+                            PropertyInfo info = GetType().GetProperty(column.ColumnName);
                             if ((info != null) && info.PropertyType.UnderlyingSystemType.IsGenericType)
                             {
                                 underlyingType = Nullable.GetUnderlyingType(info.PropertyType.UnderlyingSystemType);
