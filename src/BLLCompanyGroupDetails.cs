@@ -92,7 +92,7 @@ namespace VersionLog
                     oCompanyGroupDetails.DatabaseCreatedDateTime = dtCreatedDateTime;
                     // The status is derived from the creation date's string form and the database
                     // name. The same value is later written to the master CompanyGroup row.
-                    string CreatedStatus = BLLVersionLogGlobalFunction.GetDatabaseStatus(oCompanyGroupDetails.DatabaseCreatedDateTime.ToString(), oCompanyGroupDetails.DatabaseName.ToString());
+                    string CreatedStatus = BLLVersionLogGlobalFunction.GetDatabaseStatus(oCompanyGroupDetails.DatabaseCreatedDateTime.ToString(), oCompanyGroupDetails.DatabaseName);
                     oCompanyGroupDetails.DatabaseStatus = CreatedStatus;  // Database Status
                     //Current Version No
                     if (dtDBVersionUpdateLogEQVersion != null && dtDBVersionUpdateLogEQVersion.Rows.Count > 0)

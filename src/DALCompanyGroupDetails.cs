@@ -27,7 +27,7 @@ namespace VersionLog
                 sqlCmd.CommandType = CommandType.StoredProcedure;
                 sqlCmd.CommandText = "CMSP_CompanyGroupDetailsInsertUpdate";
 
-                sqlCmd.Parameters.AddWithValue("@mode", mode.ToString());
+                sqlCmd.Parameters.AddWithValue("@mode", mode);
 
                 #region PARAMETERIZED VALUES
 
@@ -49,7 +49,7 @@ namespace VersionLog
 
                 if (companyGroupDetails.CompanyGroupDetailsId == 0)
                 {
-                    companyGroupDetails.CompanyGroupDetailsId = (Convert.ToDecimal(sqlCmd.ExecuteScalar()));
+                    companyGroupDetails.CompanyGroupDetailsId = Convert.ToDecimal(sqlCmd.ExecuteScalar());
                 }
                 else if (companyGroupDetails.CompanyGroupDetailsId != 0)
                 {

@@ -52,7 +52,7 @@ namespace VersionLog
 
                 if (companyGroupMaster.CompanyGroupMasterId == 0)
                 {
-                    companyGroupMaster.CompanyGroupMasterId = (Convert.ToDecimal(sqlCmd.ExecuteScalar()));
+                    companyGroupMaster.CompanyGroupMasterId = Convert.ToDecimal(sqlCmd.ExecuteScalar());
                 }
                 else if (companyGroupMaster.CompanyGroupMasterId != 0)
                 {
