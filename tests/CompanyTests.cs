@@ -7,8 +7,9 @@ using Xunit;
 namespace VersionLog.Tests
 {
     /// <summary>
-    /// Jobs on the larger program's rows: two CompanyGroup rows in the master database and two company
-    /// databases with their DBVersionUpdateLog, the list built as the larger program builds it.
+    /// Recording, registering and surrendering against the larger program's rows: two CompanyGroup rows
+    /// in the master database and two company databases with their DBVersionUpdateLog, the list built
+    /// as the larger program builds it.
     /// </summary>
     [Collection("SqlServer")]
     public class CompanyTests

@@ -39,8 +39,8 @@ namespace VersionLog.Tests
         [Fact]
         public void Details_InsertGetUpdateDelete()
         {
-            NewDetail(NewMaster("KEY-JOB2"), "Job2", "DB_JOB2");
-            DataTable dt = Details("DB_JOB2");
+            NewDetail(NewMaster("KEY-DETAILS"), "Details", "DB_DETAILS");
+            DataTable dt = Details("DB_DETAILS");
             Assert.Equal(1, dt.Rows.Count);
             CompanyGroupDetails details = new CompanyGroupDetails();
             details.Fill(dt.Rows[0]);
@@ -50,10 +50,10 @@ namespace VersionLog.Tests
 
             details.CurrentVersionNo = "5.2.2";
             BLLCompanyGroupDetails.InsertOrUpdate(details);
-            Assert.Equal("5.2.2", Details("DB_JOB2").Rows[0]["CurrentVersionNo"]);
+            Assert.Equal("5.2.2", Details("DB_DETAILS").Rows[0]["CurrentVersionNo"]);
 
             BLLCompanyGroupDetails.Delete(details.CompanyGroupDetailsId);
-            Assert.Empty(Details("DB_JOB2").Rows);
+            Assert.Empty(Details("DB_DETAILS").Rows);
         }
 
         [Fact]
@@ -88,12 +88,12 @@ namespace VersionLog.Tests
         [Fact]
         public void UpdateStatus_StartThenFinish_RecordsTheVersions()
         {
-            NewDetail(NewMaster("KEY-JOB4"), "Job4", "DB_JOB4");
-            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Start", "Job4", "DB_JOB4", "", ""));
-            Assert.Equal(true, Details("DB_JOB4").Rows[0]["IsVersionUpdateStarted"]);
+            NewDetail(NewMaster("KEY-STATUS"), "Status", "DB_STATUS");
+            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Start", "Status", "DB_STATUS", "", ""));
+            Assert.Equal(true, Details("DB_STATUS").Rows[0]["IsVersionUpdateStarted"]);
 
-            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Finish", "Job4", "DB_JOB4", "5.2.2", "5.2.1"));
-            DataRow row = Details("DB_JOB4").Rows[0];
+            Assert.True(BLLCompanyGroupDetails.UpdateStatus("Finish", "Status", "DB_STATUS", "5.2.2", "5.2.1"));
+            DataRow row = Details("DB_STATUS").Rows[0];
             Assert.Equal(false, row["IsVersionUpdateStarted"]);
             Assert.Equal("5.2.2", row["CurrentVersionNo"]);
             Assert.Equal("5.2.1", row["PreviousVersionNo"]);
@@ -112,16 +112,16 @@ namespace VersionLog.Tests
         [Fact]
         public void MasterDetailsInsertUpdate_SavesMasterAndNewDetails()
         {
-            decimal id = NewMaster("KEY-JOB5");
+            decimal id = NewMaster("KEY-SAVE");
             DataTable master = BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id);
-            master.Rows[0]["HddSerKey"] = "HDD-JOB5";
-            DataTable details = Details("DB_JOB5");
-            details.Rows.Add(0, id, "Job5", DateTime.Today, "HDD-JOB5", "DB_JOB5", DateTime.Today, "S", "5.2.1", DateTime.Today, "5.2.0", DateTime.Today, false);
+            master.Rows[0]["HddSerKey"] = "HDD-SAVE";
+            DataTable details = Details("DB_SAVE");
+            details.Rows.Add(0, id, "Save", DateTime.Today, "HDD-SAVE", "DB_SAVE", DateTime.Today, "S", "5.2.1", DateTime.Today, "5.2.0", DateTime.Today, false);
 
             BLLCompanyGroupMaster.MasterDetailsInsertUpdate(master, details);
 
-            Assert.Equal("HDD-JOB5", BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id).Rows[0]["HddSerKey"]);
-            Assert.Equal(id, Details("DB_JOB5").Rows[0]["CompanyGroupMasterId"]);
+            Assert.Equal("HDD-SAVE", BLLCompanyGroupMaster.Get("CGM.CompanyGroupMasterId = " + id).Rows[0]["HddSerKey"]);
+            Assert.Equal(id, Details("DB_SAVE").Rows[0]["CompanyGroupMasterId"]);
         }
 
         [Fact]
@@ -161,15 +161,15 @@ namespace VersionLog.Tests
         [Fact]
         public void MasterDetailsGet_FiltersByDatabaseList()
         {
-            decimal id = NewMaster("KEY-JOB6");
-            NewDetail(id, "Job6", "DB_JOB6A");
-            NewDetail(id, "Job6", "DB_JOB6B");
-            NewDetail(id, "Job6", "DB_JOB6C");
+            decimal id = NewMaster("KEY-LIST");
+            NewDetail(id, "List", "DB_LISTA");
+            NewDetail(id, "List", "DB_LISTB");
+            NewDetail(id, "List", "DB_LISTC");
 
-            DataTable dt = BLLCompanyGroupMaster.MasterDetailsGet("", "DB_JOB6A,DB_JOB6C", "");
-            Assert.Equal(new[] { "DB_JOB6A", "DB_JOB6C" }, new[] { dt.Rows[0]["DatabaseName"], dt.Rows[1]["DatabaseName"] });
-            Assert.Equal("KEY-JOB6", dt.Rows[0]["CMLicenceKey"]);
-            Assert.Empty(BLLCompanyGroupMaster.MasterDetailsGet("NO-SUCH-STATUS", "DB_JOB6A", "").Rows);
+            DataTable dt = BLLCompanyGroupMaster.MasterDetailsGet("", "DB_LISTA,DB_LISTC", "");
+            Assert.Equal(new[] { "DB_LISTA", "DB_LISTC" }, new[] { dt.Rows[0]["DatabaseName"], dt.Rows[1]["DatabaseName"] });
+            Assert.Equal("KEY-LIST", dt.Rows[0]["CMLicenceKey"]);
+            Assert.Empty(BLLCompanyGroupMaster.MasterDetailsGet("NO-SUCH-STATUS", "DB_LISTA", "").Rows);
         }
     }
 }

@@ -7,24 +7,21 @@ namespace VersionLog.Tests
     [Collection("SqlServer")]
     public class MasterTests
     {
-        private readonly SqlServerFixture db;
-
         public MasterTests(SqlServerFixture db)
         {
-            this.db = db;
         }
 
         [Fact]
         public void Master_InsertGetUpdateDelete()
         {
-            Assert.True(BLLCompanyGroupMaster.Insert("KEY-JOB1"));
-            DataTable dt = BLLCompanyGroupMaster.Get("CGM.CMLicenceKey = 'KEY-JOB1'");
+            Assert.True(BLLCompanyGroupMaster.Insert("KEY-MASTER"));
+            DataTable dt = BLLCompanyGroupMaster.Get("CGM.CMLicenceKey = 'KEY-MASTER'");
             Assert.Equal(1, dt.Rows.Count);
             CompanyGroupMaster master = new CompanyGroupMaster();
             master.Fill(dt.Rows[0]);
             Assert.True(master.CompanyGroupMasterId > 0);
             Assert.Null(master.DateOfInstallation);
-            Assert.Empty(BLLCompanyGroupMaster.Get("CGM.CMLicenceKey = 'KEY-JOB1'", true).Rows);
+            Assert.Empty(BLLCompanyGroupMaster.Get("CGM.CMLicenceKey = 'KEY-MASTER'", true).Rows);
 
             master.CreatedStatus = "STATUS";
             master.NoOfSystemUser = 3;
